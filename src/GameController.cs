@@ -267,6 +267,7 @@ public class GameController : MonoBehaviour
 
         kills++;
         rank++;
+        chatBox.EnemyKilledText();
 
         promotionAlert.ShowPromotion();
 
