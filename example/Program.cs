@@ -58,7 +58,7 @@ public static class Program
                 Cell(Number(words, 1))?.OnPointerClick(new PointerEventData());
                 break;
             case "drag":
-                Drag(Cell(Number(words, 1)), Cell(Number(words, 2)));
+                Drag(Cell(Number(words, 1)), Number(words, 2));
                 break;
             case "pause":
                 game?.Pause();
@@ -99,8 +99,11 @@ public static class Program
         return area.transform.GetChild((int)index).GetComponent<Tile>();
     }
 
-    /// <summary>The event system's order; nothing more is sent once pointerDrag is null.</summary>
-    static void Drag(Tile tile, Tile target)
+    /// <summary>
+    /// The event system's order; the drop goes to the tile in the target cell while the dragged one
+    /// is out of the grid, and nothing more is sent once pointerDrag is null.
+    /// </summary>
+    static void Drag(Tile tile, float target)
     {
         if (tile == null)
         {
@@ -111,7 +114,7 @@ public static class Program
         tile.OnDrag(eventData);
         if (eventData.pointerDrag != null)
         {
-            target?.OnDrop(eventData);
+            Cell(target)?.OnDrop(eventData);
             tile.OnEndDrag(eventData);
         }
     }

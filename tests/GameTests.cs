@@ -297,7 +297,7 @@ public class GameTests
     public void PowerTracingNeedsBothSidesStopsAtEdgesRotatesClockwiseAndEndsLoops()
     {
         StartGame();
-        Layout("41 RL", "42 UD", "39 RL", "38 RL", "37 RL", "36 RL", "35 RL", "31 UDR", "32 UDL");
+        Layout("31 DR", "32 DL", "41 URL", "42 UD", "39 RL", "38 RL", "37 RL", "36 RL", "35 RL");
         Assert.Equal(new[] { 31, 32, 36, 37, 38, 39, 40, 41 }, Lit());
 
         Cell(42).Connections = new[] { true, true, false, false };

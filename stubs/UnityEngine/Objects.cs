@@ -109,7 +109,7 @@ namespace UnityEngine
             {
                 b.Send("OnEnable");
             }
-            foreach (Transform child in activeChildren.Where(c => c.gameObject.activeSelf && c.parent == transform))
+            foreach (Transform child in activeChildren.Where(c => c.gameObject.activeSelf))
             {
                 child.gameObject.Enable();
             }
