@@ -16,6 +16,9 @@ public class GameTests
     static string Log => Object.FindObjectOfType<ChatBox>().GetComponentInChildren<Text>().text;
     static bool InMenu => Object.FindObjectOfType<MainMenuController>() != null;
 
+    /// <summary>Lit paths from the centre to O2 and Hull, which keep the ship alive.</summary>
+    static readonly string[] LifeSupport = { "49 UD", "58 UD", "67 UD", "76 URL", "75 RL", "74 RD", "77 RL", "78 LD" };
+
     static Tile Cell(int index)
     {
         return Grid.GetChild(index).GetComponent<Tile>();
@@ -209,7 +212,7 @@ public class GameTests
     public void TorpedoWarnsUnderAQuarterThenHitsShakesAndScrambles()
     {
         StartGame();
-        Layout("49 UD", "58 UD", "67 UD", "76 URL", "75 RL", "74 RD", "77 RL", "78 LD", "39 RL", "38 RL", "37 RL", "36 RL");
+        Layout(LifeSupport.Concat(new[] { "39 RL", "38 RL", "37 RL", "36 RL" }).ToArray());
         Program.Execute("wait 31");
         Assert.DoesNotContain("Incoming torpedo", Log);
         Program.Execute("wait 1");
@@ -234,13 +237,17 @@ public class GameTests
     public void EnginesAndLifeSupportWarnings()
     {
         StartGame();
+        Layout(LifeSupport);
+        Program.Execute("wait 10.2");
         Assert.Contains("We need engines to evade torpedos!", Log);
         Assert.DoesNotContain("Life Support", Log);
+        Layout();
         System("O2").Value = 0.45f;
         Frame();
         Assert.Contains("Life Support systems need power now!", Log);
 
         StartGame();
+        Layout();
         System("O2").Value = 0.2f;
         Frame();
         Assert.Contains("...oxygen...levels...critical...", Log);
@@ -250,6 +257,7 @@ public class GameTests
     public void LosingO2OrHullShowsItsPanelAndAKeyAfterADelayReturnsToTheMenu()
     {
         StartGame();
+        Layout();
         System("O2").Value = 0;
         Frame();
         Assert.True(Game.isGameOver);
@@ -262,6 +270,7 @@ public class GameTests
         Assert.True(InMenu);
 
         StartGame();
+        Layout();
         System("Hull").Value = 0;
         Frame();
         Assert.True(Game.GameOverHullBreach.alpha > 0);
@@ -272,6 +281,7 @@ public class GameTests
     public void PauseFreezesMuteSilencesAndExitQuits()
     {
         StartGame();
+        Layout();
         Program.Execute("pause");
         Assert.True(Game.PauseOverlay.activeSelf);
         float o2 = System("O2").Value;
@@ -284,7 +294,6 @@ public class GameTests
         Program.Execute("wait 1");
         Assert.True(System("O2").Value < o2);
 
-        Layout();
         Program.Execute("mute");
         Assert.Equal("", Sounds("click 41"));
         Program.Execute("mute");
@@ -367,6 +376,7 @@ public class GameTests
         Assert.Equal("Rank: Fleet Admiral", Game.RankText.text);
         Assert.Equal("Kills: 26", Game.KillsText.text);
 
+        Layout();
         System("O2").Value = 0;
         System("Hull").Value = 0;
         Frame();
