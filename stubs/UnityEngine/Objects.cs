@@ -24,7 +24,7 @@ namespace UnityEngine
         {
             GameObject copy = new GameObject(original);
             copy.transform.SetParent(parent);
-            if (copy.activeInHierarchy && !Engine.loading)
+            if (copy.activeInHierarchy)
             {
                 copy.Enable();
             }
@@ -72,7 +72,7 @@ namespace UnityEngine
         {
             bool was = activeInHierarchy;
             activeSelf = value;
-            if (!was && activeInHierarchy && !Engine.loading)
+            if (!was && activeInHierarchy)
             {
                 Enable();
             }
@@ -101,9 +101,16 @@ namespace UnityEngine
             return component;
         }
 
-        /// <summary>Runs OnEnable on this object and on each child that is active, parents first.</summary>
+        /// <summary>
+        /// Runs OnEnable on this object and on each child that is active, parents first; a scene that
+        /// is loading is enabled once it is built.
+        /// </summary>
         internal void Enable()
         {
+            if (Engine.loading)
+            {
+                return;
+            }
             List<Transform> activeChildren = transform.children.Where(c => c.gameObject.activeSelf).ToList();
             foreach (MonoBehaviour b in components.OfType<MonoBehaviour>().ToList())
             {
