@@ -253,11 +253,14 @@ public static class Program
         ship.SystemOnlineTextColor = Named("light green", 0.6f, 1, 0.6f);
         ship.SystemOfflineTextColor = Named("light grey", 0.8f, 0.8f, 0.8f);
         ship.SoundPowerUp = new AudioClip { name = "Power Up" };
-        ShipSystem(ship, "Phasers", 0, 4, 0);
-        ShipSystem(ship, "Shields", 1, 36, 3);
-        ShipSystem(ship, "Engines", 0, 44, 1);
-        ShipSystem(ship, "O2", 1, 74, 2);
-        ShipSystem(ship, "Hull", 1, 78, 2);
+        ship.shipSystems = new[]
+        {
+            ShipSystem(ship, "Phasers", 0, 4, 0),
+            ShipSystem(ship, "Shields", 1, 36, 3),
+            ShipSystem(ship, "Engines", 0, 44, 1),
+            ShipSystem(ship, "O2", 1, 74, 2),
+            ShipSystem(ship, "Hull", 1, 78, 2),
+        };
 
         ChatBox chatBox = Add<ChatBox>("ChatBox", screen);
         Add<Text>("Log", chatBox.transform);
@@ -314,12 +317,12 @@ public static class Program
         return colour;
     }
 
-    static void ShipSystem(Ship ship, string name, float value, int connectorIndex, int connectorDir)
+    static Ship.ShipSystem ShipSystem(Ship ship, string name, float value, int connectorIndex, int connectorDir)
     {
         Transform parent = Add<RectTransform>(name, ship.transform).transform;
         RectTransform bar = Add<RectTransform>("Bar", parent);
         bar.offsetMax = new Vector2(0, -300 * (1 - value));
-        ship.shipSystems = (ship.shipSystems ?? new Ship.ShipSystem[0]).Append(new Ship.ShipSystem
+        return new Ship.ShipSystem
         {
             Name = name,
             Value = value,
@@ -328,6 +331,6 @@ public static class Program
             BarGameObject = bar.gameObject,
             TargetObject = Add<Image>("Target", parent).gameObject,
             LabelObject = Label("Label", parent, name),
-        }).ToArray();
+        };
     }
 }
