@@ -17,8 +17,8 @@ public class PlayArea : MonoBehaviour
     {
         // 80 random tiles plus the center tile make the 9 by 9 grid of 81 that Tile's index math
         // assumes.
-        int sqareCount = 80;
-        for (int i = 0; i < sqareCount; i++)
+        int squareCount = 80;
+        for (int i = 0; i < squareCount; i++)
         {
             // Prefab indices come from NextTileType, so tilePrefabs must have at least 5 entries.
             GameObject prefab = tilePrefabs[NextTileType()];
@@ -31,7 +31,7 @@ public class PlayArea : MonoBehaviour
 
         GameObject centerTile = Instantiate(centerTilePrefab, transform);
         // Index 40 is the middle cell of a 9 by 9 grid.
-        centerTile.transform.SetSiblingIndex(sqareCount / 2);
+        centerTile.transform.SetSiblingIndex(squareCount / 2);
 
         Tile.InitAll();
         Tile.RunPowerCheck();
