@@ -105,9 +105,9 @@ public class Tile : MonoBehaviour, IDragHandler, IBeginDragHandler, IEndDragHand
             }
         }
 
-        foreach (Tile ind in powerTiles)
+        foreach (Tile powerTile in powerTiles)
         {
-            ind.SpreadPower();
+            powerTile.SpreadPower();
         }
     }
 
