@@ -138,8 +138,7 @@ public class Tile : MonoBehaviour, IDragHandler, IBeginDragHandler, IEndDragHand
 
         foreach (int s in neighbours)
         {
-            bool isConnected = IsConnectedTo(s);
-            if (isConnected)
+            if (IsConnectedTo(s))
             {
                 Tile neighbour = GetNeighbourByDir(s);
                 // The lit check stops the recursion and keeps loops in the grid from spreading
